@@ -1,0 +1,17 @@
+// Stand-in for the engine's UnityEngine.Events: UnityAction and UnityEvent (a Button's onClick).
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> _listeners = new List<UnityAction>();
+        public void AddListener(UnityAction call) => _listeners.Add(call);
+        public void RemoveAllListeners() => _listeners.Clear();
+        public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
+        internal UnityEvent Copy() { var e = new UnityEvent(); e._listeners.AddRange(_listeners); return e; }
+    }
+}
