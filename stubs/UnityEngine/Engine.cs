@@ -18,7 +18,10 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         static float _fixedAccumulator;
 
-        internal static IEnumerable<GameObject> Live() => _objects.Where(g => !g._destroyed).ToArray();
+        internal static IEnumerable<GameObject> Live() => _objects.Where(g => !g._destroyed && !g.transform.root.gameObject._isPrefab).ToArray();
+
+        /// <summary>Host-facing: makes the object a prefab, an asset outside every scene that is only cloned.</summary>
+        public static void MakePrefab(GameObject go) => go._isPrefab = true;
 
         /// <summary>Destroys every object and clears time, input, tweens and the pending scene load.</summary>
         public static void Reset()

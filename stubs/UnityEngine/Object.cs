@@ -62,7 +62,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> _components = new List<Component>();
         internal bool _activeSelf = true;
-        internal bool _keptOnLoad;
+        internal bool _keptOnLoad, _isPrefab;
         internal string _scene;
         public string tag = "Untagged";
         public int layer;

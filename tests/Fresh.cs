@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using CnControls;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using UnityEngine.Analytics;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A new run of the game, as a new process would start it: the engine, the recorded services and the
+/// scripts' static fields as at start, and its own PlayerPrefs file (or the last run's, to continue).
+/// </summary>
+public static class Fresh
+{
+    static Dictionary<FieldInfo, object> _statics;
+
+    public static void Run(string scene = "Menu", bool keepPlayerPrefs = false)
+    {
+        Engine.Reset();
+        Debug.Lines.Clear();
+        Analytics.Events.Clear();
+        Advertisement.Shown.Clear();
+        CnInputManager.Reset();
+        RestoreStatics();
+        if (!keepPlayerPrefs) PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "ragdoll-tests", Guid.NewGuid() + ".json");
+        else PlayerPrefs.FilePath = PlayerPrefs.FilePath;
+        Host.Start(scene);
+    }
+
+    static void RestoreStatics()
+    {
+        IEnumerable<FieldInfo> fields = typeof(MenuManager).Assembly.GetTypes()
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly);
+        if (_statics == null)
+        {
+            foreach (Type t in typeof(MenuManager).Assembly.GetTypes()) RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+            _statics = fields.ToDictionary(f => f, f => f.GetValue(null));
+        }
+        foreach (var pair in _statics) pair.Key.SetValue(null, pair.Value);
+    }
+
+    public static T Find<T>(string path) => GameObject.Find(path).GetComponent<T>();
+    public static MenuManager Menu => Find<MenuManager>("Menu");
+
+    /// <summary>Loads a scene by name as the game does, and runs its first frames.</summary>
+    public static void Load(string scene)
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        Engine.Frame(Host.FrameSeconds);
+        Engine.Frame(Host.FrameSeconds);
+    }
+
+    public static void Click(string name) => Xunit.Assert.True(Host.Click(name), name + " is not in view");
+    public static void Press(string path) => Xunit.Assert.True(Host.Press(path), path + " is no button");
+}
