@@ -72,7 +72,8 @@ public static class MenuScene
         Transform playMode = Text3D("PlayModeName Text", m, new Vector3(-3, 0, 3.5f), false);
         Flat("PlayMode Left", playMode, new Vector3(-3, 0, 0.5f));
         Flat("PlayMode Right", playMode, new Vector3(-3, 0, 6.5f));
-        Flat("PlayMode Sprite", m, new Vector3(-1, 0, 3.5f)).localScale = new Vector3(1, 1, 2);
+        // The level picture stands a little above the main buttons it is shown over.
+        Flat("PlayMode Sprite", m, new Vector3(-1, 0.1f, 3.5f)).localScale = new Vector3(1, 1, 2);
 
         // The character-selection corner, seen from (5, 1.15, -5) looking along -x.
         Character("Character 1", m, new Vector3(-9, -2, -7), manager._citizensMesh[0], manager._characterMaterials[0]);

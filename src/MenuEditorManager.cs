@@ -164,15 +164,15 @@ public class MenuEditorManager : MonoBehaviour
             // rotation keys for each object, one set per prefab in _editorPrefabs.
             for (int k = 0; k < PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count"); k++)
             {
-                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " PosX " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count").ToString());
-                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " PosY " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count").ToString());
-                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " PosZ " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count").ToString());
-                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " RotX " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count").ToString());
-                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " RotY " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count").ToString());
-                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " RotZ " + PlayerPrefs.GetInt(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count").ToString());
-
-                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count");
+                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " PosX " + k.ToString());
+                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " PosY " + k.ToString());
+                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " PosZ " + k.ToString());
+                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " RotX " + k.ToString());
+                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " RotY " + k.ToString());
+                PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " RotZ " + k.ToString());
             }
+
+            PlayerPrefs.DeleteKey(PlayerPrefs.GetString("LevelName " + i.ToString()) + " " + _editorPrefabs[j].name + " Count");
         }
 
         // The name and date are deleted last because every key built above is derived from the

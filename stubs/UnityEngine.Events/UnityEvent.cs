@@ -12,6 +12,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) => _listeners.Add(call);
         public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
-        internal UnityEvent Copy() { var e = new UnityEvent(); e._listeners.AddRange(_listeners); return e; }
+        internal UnityEvent Copy() { var e = (UnityEvent)System.Activator.CreateInstance(GetType()); e._listeners.AddRange(_listeners); return e; }
     }
 }
