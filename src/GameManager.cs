@@ -186,7 +186,7 @@ public class GameManager : MonoBehaviour
 				}
 				break;
 			case "Football Mode":
-				if (PlayerPrefs.GetInt("Shadow Flux Football") != 1)
+				if (PlayerPrefs.GetInt("Shadow Flux Football") == 1)
 				{
 					GameObject.Find("Soccer Ball").transform.Find("Smoke").gameObject.SetActive(true);
 					GameObject.Find("Player 1 Root").transform.Find("Teleport").gameObject.SetActive(true);
