@@ -26,6 +26,7 @@ public class KnifeModeAIWeaponScript : MonoBehaviour
     {
         _audioSource = GetComponent<AudioSource>();
         _bloodFX = transform.Find("BloodFX").GetComponent<ParticleSystem>();
+        _bloodFX.transform.parent = null;
 
         _AI_ControllerScript = GameObject.FindGameObjectWithTag("Character 2").GetComponent<KnifeModeAIControllerScript>();
         _enemyScript = GameObject.FindGameObjectWithTag("Character 1").GetComponent<KnifeModePlayerControllerScriptUpd>();

@@ -69,9 +69,8 @@ public class TornadoModeAIWeaponScript : MonoBehaviour
         {
             return;
         }
-        // The AI's weapon is not named "Weapon 2", so this checks for "CharacterRagdoll 2", while
-        // the kill below always targets "Character 1".
-        if (collision.collider.tag == "CharacterRagdoll " + (name == "Weapon 2" ? "1" : "2"))
+        // The AI always fights "Character 1", so its weapon kills on player 1's ragdoll.
+        if (collision.collider.tag == "CharacterRagdoll 1")
         {
             collision.collider.GetComponent<Rigidbody>().AddForce(_rb.velocity.normalized * 50, ForceMode.Impulse);
             GameObject.FindGameObjectWithTag("Character 1").GetComponent<TornadoModePlayerControllerScript>().DropWeapon();

@@ -19,7 +19,7 @@ public static class Fresh
 {
     static Dictionary<FieldInfo, object> _statics;
 
-    public static void Run(string scene = "Menu", bool keepPlayerPrefs = false)
+    public static void Run(string scene = "Menu", bool keepPlayerPrefs = false, Action setup = null)
     {
         Engine.Reset();
         Debug.Lines.Clear();
@@ -29,6 +29,8 @@ public static class Fresh
         RestoreStatics();
         if (!keepPlayerPrefs) PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "ragdoll-tests", Guid.NewGuid() + ".json");
         else PlayerPrefs.FilePath = PlayerPrefs.FilePath;
+        UnityEngine.Random.InitState(7);
+        setup?.Invoke();
         Host.Start(scene);
     }
 
@@ -43,6 +45,13 @@ public static class Fresh
             _statics = fields.ToDictionary(f => f, f => f.GetValue(null));
         }
         foreach (var pair in _statics) pair.Key.SetValue(null, pair.Value);
+    }
+
+    /// <summary>A level scene, loaded first, after the menu's tutorial was seen (time runs).</summary>
+    public static void Level(string scene, Action build, Action setup = null)
+    {
+        Scenes.Register(scene, build);
+        Run(scene, false, () => { GameManager._isFirstTime = false; setup?.Invoke(); });
     }
 
     public static T Find<T>(string path) => GameObject.Find(path).GetComponent<T>();
