@@ -260,9 +260,14 @@ namespace UnityEngine
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
-        /// <summary>Distance along the ray to the box, or -1 when the ray misses it.</summary>
+        /// <summary>
+        /// Distance along the ray to the box, or -1 when the ray misses it or starts inside it (the
+        /// engine's raycasts do not see a collider that holds the ray's origin).
+        /// </summary>
         internal float IntersectRay(Ray ray)
         {
+            Vector3 o0 = ray.origin, lo0 = min, hi0 = max;
+            if (o0.x > lo0.x && o0.x < hi0.x && o0.y > lo0.y && o0.y < hi0.y && o0.z > lo0.z && o0.z < hi0.z) return -1;
             float tmin = 0, tmax = float.MaxValue;
             for (int i = 0; i < 3; i++)
             {
