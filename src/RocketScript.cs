@@ -37,5 +37,7 @@ public class RocketScript : MonoBehaviour
             else if (_collisionEvents[0].colliderComponent.transform.parent.GetComponent<CarWarsModeAIControllerScript>() != null)
                 _collisionEvents[0].colliderComponent.transform.parent.GetComponent<CarWarsModeAIControllerScript>().GetRocketDamage(_collisionEvents[0].velocity, _collisionEvents[0].intersection);
         }
+        else if (_collisionEvents[0].colliderComponent.transform.parent.GetComponent<CarWarsModePoliceCarAIControllerScript>() != null)
+            _collisionEvents[0].colliderComponent.transform.parent.GetComponent<CarWarsModePoliceCarAIControllerScript>().GetRocketDamage(_collisionEvents[0].velocity, _collisionEvents[0].intersection);
     }
 }

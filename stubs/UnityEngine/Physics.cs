@@ -39,8 +39,9 @@ namespace UnityEngine
         public ContactPoint[] contacts = new ContactPoint[0];
         public Vector3 relativeVelocity;
         public Collision(Collider collider, params ContactPoint[] contacts) { this.collider = collider; this.contacts = contacts; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
+        /// <summary>As the engine's: the object of the collider's rigidbody, or of the collider when it has none.</summary>
+        public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
+        public Transform transform => gameObject.transform;
         public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
