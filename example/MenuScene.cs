@@ -16,7 +16,7 @@ public static class MenuScene
     public static readonly string[] LevelNames = { "Tornado Mode", "Sword Mode", "Snowballs Mode", "CarWars Mode", "Trap Mode", "Teleport Mode", "Football Mode" };
     public static readonly string[] OnlineLevelNames = { "Tornado Mode", "Sword Mode" };
     public static readonly string[] CharacterTypeNames = { "Citizens", "Vikings", "Western" };
-    public static readonly string[] EditorPrefabNames = { "Box", "Ramp", "CCar Red" };
+    public static readonly string[] EditorPrefabNames = { "Crate", "Ramp", "CCar Red" };
 
     // Assets are loaded once and are the same objects in every load of the scene.
     static readonly AudioClip[] MenuClips = { new AudioClip("Menu Music"), new AudioClip("Click"), new AudioClip("Ready") };

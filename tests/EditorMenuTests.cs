@@ -62,10 +62,10 @@ public class EditorMenuTests
         Fresh.Press("EditorBG/DeleteButton");
         foreach (string name in new[] { "A", "B", "C" }) Create(name);
         foreach (string axis in new[] { "PosX", "PosY", "PosZ", "RotX", "RotY", "RotZ" })
-            for (int k = 0; k < 2; k++) PlayerPrefs.SetInt("B Box " + axis + " " + k, 7);
-        PlayerPrefs.SetInt("B Box Count", 2);
-        PlayerPrefs.SetInt("A Box PosX 0", 3);
-        PlayerPrefs.SetInt("A Box Count", 1);
+            for (int k = 0; k < 2; k++) PlayerPrefs.SetInt("B Crate " + axis + " " + k, 7);
+        PlayerPrefs.SetInt("B Crate Count", 2);
+        PlayerPrefs.SetInt("A Crate PosX 0", 3);
+        PlayerPrefs.SetInt("A Crate Count", 1);
         Assert.Equal(3, PlayerPrefs.GetInt("LevelsCount"));
 
         Row("B").Press();
@@ -78,8 +78,8 @@ public class EditorMenuTests
 
         Assert.Equal(2, PlayerPrefs.GetInt("LevelsCount"));
         Assert.Equal(("A", "C"), (PlayerPrefs.GetString("LevelName 0"), PlayerPrefs.GetString("LevelName 1")));
-        Assert.DoesNotContain(PlayerPrefs.Keys, k => k.StartsWith("B Box"));
-        Assert.Equal(3, PlayerPrefs.GetInt("A Box PosX 0"));
+        Assert.DoesNotContain(PlayerPrefs.Keys, k => k.StartsWith("B Crate"));
+        Assert.Equal(3, PlayerPrefs.GetInt("A Crate PosX 0"));
         Assert.Equal(new[] { "A", "C" }, RowNames);
     }
 

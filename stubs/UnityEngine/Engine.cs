@@ -20,6 +20,9 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> Live() => _objects.Where(g => !g._destroyed && !g.transform.root.gameObject._isPrefab).ToArray();
 
+        /// <summary>Host-facing: every object now in the scenes, active or not.</summary>
+        public static GameObject[] Objects => Live().ToArray();
+
         /// <summary>Host-facing: makes the object a prefab, an asset outside every scene that is only cloned.</summary>
         public static void MakePrefab(GameObject go) => go._isPrefab = true;
 
