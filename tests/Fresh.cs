@@ -27,8 +27,8 @@ public static class Fresh
         Advertisement.Shown.Clear();
         CnInputManager.Reset();
         RestoreStatics();
-        if (!keepPlayerPrefs) PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "ragdoll-tests", Guid.NewGuid() + ".json");
-        else PlayerPrefs.FilePath = PlayerPrefs.FilePath;
+        // Setting the path reads the file anew, as a new process would; the same path continues the last run.
+        PlayerPrefs.FilePath = keepPlayerPrefs ? PlayerPrefs.FilePath : Path.Combine(Path.GetTempPath(), "ragdoll-tests", Guid.NewGuid() + ".json");
         UnityEngine.Random.InitState(7);
         setup?.Invoke();
         Host.Start(scene);

@@ -28,7 +28,6 @@ namespace DG.Tweening
         internal TweenCallback _onComplete;
 
         public bool IsPlaying() => _active;
-        public bool IsActive() => _active;
         public void Kill(bool complete = false) => DOTween.Kill(this, complete);
     }
 

@@ -11,18 +11,14 @@ namespace RootMotion.Dynamics
 
         public struct StateSettings
         {
-            public float killDuration, deadMuscleWeight, deadMuscleDamper, maxFreezeSqrVelocity;
-            public bool freezePermanently, enableAngularLimitsOnKill, enableInternalCollisionsOnKill;
-            public static StateSettings Default => new StateSettings { killDuration = 1, deadMuscleWeight = 0.01f, deadMuscleDamper = 2, maxFreezeSqrVelocity = 0.02f };
+            public float killDuration;
+            public static StateSettings Default => new StateSettings { killDuration = 1 };
         }
 
         public State state = State.Alive;
-        public float pinWeight = 1, muscleWeight = 1, muscleSpring = 100, muscleDamper;
-        public StateSettings stateSettings = StateSettings.Default;
+        public float pinWeight = 1, muscleSpring = 100, muscleDamper;
 
-        public void Kill() => Kill(stateSettings);
         public void Kill(StateSettings settings) { state = State.Dead; pinWeight = 0; }
-        public void Resurrect() { state = State.Alive; pinWeight = 1; }
     }
 
     public class BehaviourPuppet : MonoBehaviour

@@ -10,18 +10,16 @@ namespace UnityEngine.AI
         public Vector3 velocity;
         public Vector3 desiredVelocity { get; private set; }
         public Vector3 destination { get; private set; }
-        public bool hasPath { get; private set; }
 
         public bool SetDestination(Vector3 target)
         {
             destination = target;
-            hasPath = true;
             Vector3 d = target - transform.position;
             desiredVelocity = d.magnitude <= stoppingDistance ? Vector3.zero : d.normalized * speed;
             velocity = desiredVelocity;
             return true;
         }
 
-        public void ResetPath() { hasPath = false; desiredVelocity = Vector3.zero; velocity = Vector3.zero; }
+        public void ResetPath() { desiredVelocity = Vector3.zero; velocity = Vector3.zero; }
     }
 }

@@ -31,7 +31,6 @@ namespace UnityEngine.Purchasing
         readonly List<Product> _products;
         internal ProductCollection(List<Product> products) { _products = products; }
         public Product WithID(string id) => _products.FirstOrDefault(p => p.definition.id == id);
-        public Product[] all => _products.ToArray();
     }
 
     public class PurchaseEventArgs

@@ -197,11 +197,9 @@ namespace UnityEngine
         internal static bool _inFixed;
         public static float time { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float unscaledTime => realtimeSinceStartup;
         public static float deltaTime => _inFixed ? _fixedDeltaTime : _deltaTime;
         public static float unscaledDeltaTime => _unscaledDeltaTime;
         public static float fixedDeltaTime { get => _fixedDeltaTime; set => _fixedDeltaTime = value; }
-        public static int frameCount { get; private set; }
 
         internal static void BeginFrame(float seconds)
         {
@@ -209,10 +207,9 @@ namespace UnityEngine
             _deltaTime = seconds * timeScale;
             time += _deltaTime;
             realtimeSinceStartup += seconds;
-            frameCount++;
         }
 
-        internal static void Reset() { timeScale = 1; _fixedDeltaTime = 0.02f; _deltaTime = _unscaledDeltaTime = 0; time = realtimeSinceStartup = 0; frameCount = 0; }
+        internal static void Reset() { timeScale = 1; _fixedDeltaTime = 0.02f; _deltaTime = _unscaledDeltaTime = 0; time = realtimeSinceStartup = 0; }
     }
 
     public static class Debug
@@ -226,9 +223,5 @@ namespace UnityEngine
             Lines.Add(line);
             OnLog?.Invoke(line);
         }
-        public static void LogWarning(object message) => Log(message);
-        public static void LogError(object message) => Log(message);
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 }

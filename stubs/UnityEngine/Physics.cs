@@ -37,7 +37,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public ContactPoint[] contacts = new ContactPoint[0];
-        public Vector3 relativeVelocity;
         public Collision(Collider collider, params ContactPoint[] contacts) { this.collider = collider; this.contacts = contacts; }
         /// <summary>As the engine's: the object of the collider's rigidbody, or of the collider when it has none.</summary>
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
@@ -56,7 +55,6 @@ namespace UnityEngine
             var key = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
             if (ignore) _ignored.Add(key); else _ignored.Remove(key);
         }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => _ignored.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
 
         public static bool Raycast(Ray ray, out RaycastHit hit) => Raycast(ray, out hit, float.PositiveInfinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Raycast(ray, out hit, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
@@ -127,16 +125,6 @@ namespace UnityEngine
         protected override Vector3 LocalSize => Vector3.one * radius * 2f;
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        protected override Vector3 LocalCenter => center;
-        protected override Vector3 LocalSize => new Vector3(radius * 2f, height, radius * 2f);
-    }
-
-    public class MeshCollider : Collider { }
-
     public class CharacterController : Collider
     {
         public Vector3 center;
@@ -165,9 +153,7 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public bool isKinematic;
-        public bool useGravity = true;
         public float mass = 1;
-        public float drag, angularDrag;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 

@@ -12,7 +12,6 @@ namespace UnityEngine
         /// <summary>The stand-in's fixed screen size.</summary>
         public const float ScreenWidth = 1280, ScreenHeight = 720;
         public float fieldOfView = 60;
-        public float farClipPlane = 1000;
         public Rect rect = new Rect(0, 0, 1, 1);
 
         /// <summary>The first active enabled camera tagged "MainCamera".</summary>
@@ -42,7 +41,6 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        public Mesh() { }
         public Mesh(string name) { this.name = name; }
     }
 
@@ -105,7 +103,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1, pitch = 1;
-        public bool loop, playOnAwake;
+        public bool loop;
         public bool isPlaying { get; private set; }
         /// <summary>Every clip played with PlayOneShot, in order.</summary>
         public readonly List<AudioClip> OneShots = new List<AudioClip>();
@@ -129,16 +127,12 @@ namespace UnityEngine
         /// <summary>Every trigger set, in order.</summary>
         public readonly List<string> Triggers = new List<string>();
         public string CurrentState = "";
-        public float speed = 1;
 
         public void SetFloat(string name, float value) => _parameters[name] = value;
         public void SetBool(string name, bool value) => _parameters[name] = value;
-        public void SetInteger(string name, int value) => _parameters[name] = value;
         public void SetTrigger(string name) => Triggers.Add(name);
-        public float GetFloat(string name) => _parameters.TryGetValue(name, out object v) ? (float)v : 0f;
         public bool GetBool(string name) => _parameters.TryGetValue(name, out object v) && (bool)v;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { _name = CurrentState };
-        public void Play(string stateName) => CurrentState = stateName;
     }
 
     public struct ParticleCollisionEvent

@@ -13,7 +13,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public Vector2 deltaPosition;
         public TouchPhase phase;
@@ -24,12 +23,11 @@ namespace UnityEngine
     {
         public static bool simulateMouseWithTouches;
         public static Vector3 mousePosition;
-        static bool _mouseDown, _mouseHeld;
+        static bool _mouseDown;
         static readonly HashSet<KeyCode> _keysDown = new HashSet<KeyCode>();
         static Touch[] _touches = new Touch[0];
 
         public static bool GetMouseButtonDown(int button) => button == 0 && _mouseDown;
-        public static bool GetMouseButton(int button) => button == 0 && (_mouseHeld || _mouseDown);
         public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
         public static int touchCount => _touches.Length;
         public static Touch GetTouch(int index) => _touches[index];
@@ -48,7 +46,6 @@ namespace UnityEngine
     public static class Application
     {
         public static int targetFrameRate = -1;
-        public static string persistentDataPath => Path.GetDirectoryName(PlayerPrefs.FilePath);
     }
 
     public enum ShadowProjection { CloseFit, StableFit }
@@ -100,25 +97,19 @@ namespace UnityEngine
             Save();
         }
 
-        public static void Save()
+        static void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
             File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
         }
 
-        public static int GetInt(string key) => GetInt(key, 0);
-        public static int GetInt(string key, int defaultValue) =>
-            Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : defaultValue;
-        public static float GetFloat(string key) =>
-            Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : 0f;
+        public static int GetInt(string key) =>
+            Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : 0;
         public static string GetString(string key) =>
             Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : "";
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         /// <summary>Host-facing: every key now stored.</summary>
         public static string[] Keys => Values.Keys.ToArray();
     }
