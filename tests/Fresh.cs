@@ -58,12 +58,7 @@ public static class Fresh
     public static MenuManager Menu => Find<MenuManager>("Menu");
 
     /// <summary>Loads a scene by name as the game does, and runs its first frames.</summary>
-    public static void Load(string scene)
-    {
-        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
-        Engine.Frame(Host.FrameSeconds);
-        Engine.Frame(Host.FrameSeconds);
-    }
+    public static void Load(string scene) => Host.Start(scene);
 
     public static void Click(string name) => Xunit.Assert.True(Host.Click(name), name + " is not in view");
     public static void Press(string path) => Xunit.Assert.True(Host.Press(path), path + " is no button");

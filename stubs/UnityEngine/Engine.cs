@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> _objects = new List<GameObject>();
         static readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        static readonly List<(Object obj, float at)> _destroys = new List<(Object, float)>();
+        static readonly List<Object> _destroys = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         static float _fixedAccumulator;
 
@@ -44,7 +44,7 @@ namespace UnityEngine
         public static void Frame(float seconds)
         {
             Time.BeginFrame(seconds);
-            foreach (MonoBehaviour mb in Behaviours().Where(b => !b._started))
+            foreach (MonoBehaviour mb in Behaviours())
                 if (!mb._started && Runs(mb)) { mb._started = true; Invoke(mb, "Start", null); }
 
             _fixedAccumulator += Time.deltaTime;
@@ -64,8 +64,8 @@ namespace UnityEngine
             ResumeCoroutines();
             foreach (MonoBehaviour mb in Behaviours()) if (mb._started && Runs(mb)) Invoke(mb, "LateUpdate", null);
 
-            foreach (var d in _destroys.ToArray())
-                if (d.at <= Time.time) { _destroys.Remove(d); MarkDestroyed(d.obj); }
+            foreach (Object obj in _destroys.ToArray()) MarkDestroyed(obj);
+            _destroys.Clear();
             _objects.RemoveAll(g => g._destroyed);
             Input.EndFrame();
             SceneManagement.SceneManager.EndFrame();
@@ -110,7 +110,7 @@ namespace UnityEngine
             catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
 
-        internal static void PendingDestroy(Object obj, float delay) => _destroys.Add((obj, Time.time + delay));
+        internal static void PendingDestroy(Object obj) => _destroys.Add(obj);
 
         static void MarkDestroyed(Object obj)
         {
@@ -146,7 +146,7 @@ namespace UnityEngine
             foreach (Coroutine co in _coroutines) if (co._owner == owner) co._stopped = true;
         }
 
-        internal static void StopCoroutinesBelow(GameObject go)
+        internal static void StopCoroutinesOfInactive()
         {
             foreach (Coroutine co in _coroutines)
                 if (!co._owner._destroyed && !co._owner.gameObject.activeInHierarchy) co._stopped = true;

@@ -25,8 +25,7 @@ namespace UnityEngine
         public override string ToString() => name;
 
         /// <summary>Takes effect at the end of the frame, as the engine's does.</summary>
-        public static void Destroy(Object obj) { if (!IsNull(obj)) Engine.PendingDestroy(obj, 0); }
-        public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Engine.PendingDestroy(obj, t); }
+        public static void Destroy(Object obj) { if (!IsNull(obj)) Engine.PendingDestroy(obj); }
 
         public static void DontDestroyOnLoad(Object obj)
         {
@@ -34,24 +33,7 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject._keptOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            GameObject source = original as GameObject ?? (original as Component).gameObject;
-            GameObject clone = GameObject.Clone(source, parent);
-            if (original is GameObject) return clone as T;
-            return clone.GetComponents<Component>()[Array.IndexOf(source.GetComponents<Component>(), original)] as T;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T clone = Instantiate(original, null);
-            Transform t = clone as Transform ?? (clone as GameObject)?.transform ?? (clone as Component).transform;
-            t.position = position;
-            t.rotation = rotation;
-            return clone;
-        }
+        public static GameObject Instantiate(GameObject original, Transform parent = null) => GameObject.Clone(original, parent);
 
         internal object ShallowCopy() => MemberwiseClone();
     }
@@ -89,7 +71,7 @@ namespace UnityEngine
         {
             if (_activeSelf == value) return;
             _activeSelf = value;
-            if (!value) Engine.StopCoroutinesBelow(this);
+            if (!value) Engine.StopCoroutinesOfInactive();
         }
 
         public bool CompareTag(string t) => tag == t;
