@@ -59,12 +59,13 @@ public static class Host
         return true;
     }
 
-    /// <summary>Text typed into the InputField at that path.</summary>
+    /// <summary>Text typed into the InputField at that path; the field's onEndEdit follows, as when typing ends.</summary>
     public static bool Type(string path, string text)
     {
         InputField field = GameObject.Find(path)?.GetComponent<InputField>();
         if (field == null) return false;
         field.text = text;
+        field.onEndEdit.Invoke(text);
         Engine.Frame(FrameSeconds);
         return true;
     }

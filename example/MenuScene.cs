@@ -16,7 +16,7 @@ public static class MenuScene
     public static readonly string[] LevelNames = { "Tornado Mode", "Sword Mode", "Snowballs Mode", "CarWars Mode", "Trap Mode", "Teleport Mode", "Football Mode" };
     public static readonly string[] OnlineLevelNames = { "Tornado Mode", "Sword Mode" };
     public static readonly string[] CharacterTypeNames = { "Citizens", "Vikings", "Western" };
-    public static readonly string[] EditorPrefabNames = { "Crate", "Ramp", "CCar Red" };
+    public static readonly string[] EditorPrefabNames = { "Crate", "Ramp", "Fence", "CCar Red" };
 
     // Assets are loaded once and are the same objects in every load of the scene.
     static readonly AudioClip[] MenuClips = { new AudioClip("Menu Music"), new AudioClip("Click"), new AudioClip("Ready") };
@@ -95,7 +95,7 @@ public static class MenuScene
         Ui("AdsBanner", canvas, typeof(Image));
 
         BuildShop(m, canvas);
-        BuildEditor(editor, canvas);
+        BuildEditor(editor, manager, canvas);
         BuildLobby(network, manager, canvas);
 
         var purchaser = new GameObject("Purchaser");
@@ -153,7 +153,7 @@ public static class MenuScene
         Button(bg, "BackButton", shop.BackToMenu);
     }
 
-    static void BuildEditor(MenuEditorManager editor, Transform canvas)
+    static void BuildEditor(MenuEditorManager editor, MenuManager manager, Transform canvas)
     {
         Transform bg = Ui("EditorBG", canvas);
         Transform field = Ui("InputField", Ui("LevelNameImage", Ui("CreateLevelBG", bg)), typeof(InputField));
@@ -162,7 +162,7 @@ public static class MenuScene
         Button(bg.Find("CreateLevelBG"), "CreateButton", editor.CreateLevel);
         Button(bg, "PlayButton", editor.PlayLevel);
         Button(bg, "DeleteButton", editor.DeleteLevel);
-        Button(bg, "CloseButton", editor.CloseEditorMenu);
+        Button(bg, "CloseButton", editor.CloseEditorMenu).GetComponent<Button>().onClick.AddListener(manager.ToMainMenu);
         bg.gameObject.SetActive(false);
 
         editor._editorBG = bg.gameObject;
@@ -188,6 +188,7 @@ public static class MenuScene
         network._roomName = Ui("Text", Ui("RoomNameField", create, typeof(InputField)), typeof(Text)).GetComponent<Text>();
         network._roomRounds = Ui("Text", Ui("RoundsField", create, typeof(InputField)), typeof(Text)).GetComponent<Text>();
         Transform bet = Ui("BetField", create, typeof(InputField));
+        bet.GetComponent<InputField>().onEndEdit.AddListener(_ => network.CheckCash(bet.GetComponent<InputField>()));
         network._roomBet = Ui("Text", bet, typeof(Text)).GetComponent<Text>();
         Ui("Placeholder", bet, typeof(Text)).GetComponent<Text>().enabled = false;
         rooms.gameObject.SetActive(false);

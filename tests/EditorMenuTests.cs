@@ -14,6 +14,7 @@ public class EditorMenuTests
     static void OpenEditor()
     {
         Fresh.Click("Play Button");
+        Assert.Equal("playersCount", Fresh.Menu._menuName);
         Host.Wait(1);
         Fresh.Click("Editor Button");
     }
@@ -27,7 +28,7 @@ public class EditorMenuTests
     static Button Row(string name) => Content.Cast<Transform>().Single(r => r.Find("LevelName").GetComponent<Text>().text == name).GetComponent<Button>();
 
     [Fact]
-    public void CreateSavesANewNameOnlyAndTheLevelsLastToTheNextRun()
+    public void CreateSavesANewNameOnlyTheLevelsLastToTheNextRunAndCloseGoesBackToTheMainMenu()
     {
         Fresh.Run();
         OpenEditor();
@@ -48,8 +49,10 @@ public class EditorMenuTests
         OpenEditor();
         Fresh.Press("EditorBG/CloseButton");
         Assert.Null(GameObject.Find("EditorBG"));
-        GameObject.Find("Menu").GetComponent<MenuEditorManager>().OpenEditorMenu();
-        Engine.Frame(Host.FrameSeconds);
+        Host.Wait(1);
+        Assert.Equal("main", Fresh.Menu._menuName);
+        Assert.Equal(1f, Fresh.Find<Text>("MoneyBG/Money").color.a);
+        OpenEditor();
         Assert.Equal(new[] { "Arena", "Docks" }, RowNames);
         Assert.All(Content.Cast<Transform>(), r => Assert.Equal("Level", r.name));
     }

@@ -64,7 +64,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void ChooseARoomEnablesPlayOnlyForABetBelowTheCoinsAndCheckCashCapsTheBet()
+    public void ChooseARoomEnablesPlayOnlyForABetBelowTheCoinsAndATypedBetIsCappedAtTheCoins()
     {
         Fresh.Run();
         GoOnline();
@@ -78,13 +78,11 @@ public class LobbyTests
         Assert.False(dear.interactable);
         Assert.False(PlayButton.interactable);
 
-        InputField bet = Fresh.Find<InputField>("RoomsBG/CreateRoomBG/BetField");
-        bet.text = "30";
-        Network.CheckCash(bet);
-        Assert.Equal("30", bet.text);
-        bet.text = "80";
-        Network.CheckCash(bet);
-        Assert.Equal("50", bet.text);
+        const string Bet = "RoomsBG/CreateRoomBG/BetField";
+        Host.Type(Bet, "30");
+        Assert.Equal("30", Fresh.Find<InputField>(Bet).text);
+        Host.Type(Bet, "80");
+        Assert.Equal("50", Fresh.Find<InputField>(Bet).text);
         Text placeholder = Fresh.Find<Text>("RoomsBG/CreateRoomBG/BetField/Placeholder");
         Network.EnablePlaceHolder(placeholder);
         Assert.True(placeholder.enabled);

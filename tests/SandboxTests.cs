@@ -37,7 +37,7 @@ public class SandboxTests
             (Ui(number == 1 ? "ActionButton" : "ActionButton 2", canvas, typeof(Image), typeof(Button)), view, puppet, 3, Clips);
     }
 
-    /// <summary>The editor prefabs: a Box (layer 10), a Ramp (layer 15, with a child), a Fence (layer 8) and a car, their colliders triggers until placed.</summary>
+    /// <summary>The editor prefabs: a Crate (layer 10), a Ramp (layer 15, with a child), a Fence (layer 8) and a car, their colliders triggers until placed.</summary>
     static GameObject[] Prefabs()
     {
         GameObject Prefab(string name, int layer)

@@ -12,6 +12,7 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
+        public UnityEvent<string> onEndEdit = new UnityEvent<string>();
     }
 
     public class Image : Graphic
@@ -33,5 +34,6 @@ namespace UnityEngine.UI
     public class InputField : Behaviour
     {
         public string text = "";
+        public UnityEvent<string> onEndEdit = new UnityEvent<string>();
     }
 }
