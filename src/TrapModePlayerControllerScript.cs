@@ -115,11 +115,11 @@ public class TrapModePlayerControllerScript : MonoBehaviour
         }
 
         //Raycast Block
-        if (Physics.Raycast(transform.TransformPoint(0f, 1f, 0.3f), transform.TransformVector(0f, 0f, 1f),
-            out _hit, 1f))
+        Physics.Raycast(transform.TransformPoint(0f, 1f, 0.3f), transform.TransformVector(0f, 0f, 1f),
+            out _hit, 1f);
         {
-            // The ray starts 1 unit up and 0.3 ahead and reaches 1 unit along the facing. On a
-            // miss, _isEnemyNear keeps its last value.
+            // The ray starts 1 unit up and 0.3 ahead and reaches 1 unit along the facing. A miss
+            // leaves _hit empty, so _isEnemyNear turns false.
             if (_hit.collider == null)
             {
                 _isEnemyNear = false;

@@ -230,7 +230,7 @@ public class ModesTests
     }
 
     [Fact]
-    public void TrapPlayersWalkOnXAndTheKickPushesTheRivalHarderWithTheClub()
+    public void TrapPlayersWalkOnXAndTheKickPushesTheRivalInReachHarderWithTheClub()
     {
         Fresh.Level("Trap Mode_PvP", () => TrapScene(false), () => PlayerPrefs.SetInt("Club Trap", 1));
         Transform p1 = GameObject.Find("Player 1").transform;
@@ -262,6 +262,13 @@ public class ModesTests
         Host.Wait(0.05f);
         Send("Player 1", "DoKick");
         Assert.Equal(new Vector3(1500, 200, 0), spine.velocity);
+        Axes(1, 0, "_2");
+        Host.Wait(0.8f);
+        Axes(0, 0, "_2");
+        Host.Wait(0.05f);
+        Assert.True(GameObject.Find("Player 2").transform.position.x > p1.position.x + 4);
+        Send("Player 1", "DoKick");
+        Assert.Equal(new Vector3(1500, 200, 0), spine.velocity);
 
         Transform platform = GameObject.Find("Platform").transform;
         Send("Player 1", "OnTriggerEnter", platform.GetComponent<Collider>());
@@ -276,7 +283,7 @@ public class ModesTests
     }
 
     [Fact]
-    public void TrapAiFollowsThePlayerAlongXAndKicksIt()
+    public void TrapAiFollowsThePlayerAlongXAndKicksItOnlyWithinReach()
     {
         Fresh.Level("Trap Mode_PvE", () => TrapScene(true));
         Host.Wait(0.02f);
@@ -288,6 +295,16 @@ public class ModesTests
 
         GameObject.Find("Player 1").transform.position = new Vector3(0, ai.position.y, 0);
         Host.Wait(0.05f);
+        Send("AI", "DoKick");
+        Assert.Equal(new Vector3(-500, 0, 0), Fresh.Find<Rigidbody>("Player 1 Root/PuppetMaster/Hips/Spine_01").velocity);
+
+        // An AI that stands still, and its rival walks out of reach.
+        Fresh.Find<NavMeshAgent>("AI/NavMeshAgent").speed = 0;
+        Axes(-1, 0);
+        Host.Wait(0.8f);
+        Axes(0, 0);
+        Host.Wait(0.05f);
+        Assert.True(GameObject.Find("Player 1").transform.position.x < ai.position.x - 4);
         Send("AI", "DoKick");
         Assert.Equal(new Vector3(-500, 0, 0), Fresh.Find<Rigidbody>("Player 1 Root/PuppetMaster/Hips/Spine_01").velocity);
     }
