@@ -67,7 +67,7 @@ public class CarTests
     }
 
     [Fact]
-    public void TheStickSetsTheWheelDriveWhichTurnsTheWheelsAndATippedCarIsPushedBack()
+    public void EachPlayersStickSetsItsWheelDriveWhichTurnsTheWheelsAndATippedCarIsPushedBack()
     {
         Fresh.Level("CarWars Mode_PvP", () => CarWarsScene(false));
         Axes(0, 1);
@@ -88,8 +88,9 @@ public class CarTests
         Engine.Frame(Host.FrameSeconds);
         Assert.Equal(-1f, Drive("Player 1").torque, 4);
         Axes(0, 0);
+        Axes(0, 1, "_2");
         Engine.Frame(Host.FrameSeconds);
-        Assert.Equal((0f, 0f, 3000f), Drive("Player 1"));
+        Assert.Equal(((0f, 0f, 3000f), (1f, 0f, 0f)), (Drive("Player 1"), Drive("Player 2")));
 
         Rigidbody car = Fresh.Find<Rigidbody>("Player 1");
         car.transform.eulerAngles = new Vector3(0, 0, 90);
@@ -317,7 +318,7 @@ public class CarTests
     }
 
     [Fact]
-    public void TrafficCarsRunForwardSteerDriftWhenHitAndEndTheirRunInTheWater()
+    public void TrafficCarsRunForwardOnTheirOwnSticksSteerDriftWhenHitAndEndTheirRunInTheWater()
     {
         Fresh.Level("Traffic Mode_PvP", TrafficScene);
         Rigidbody p1 = Fresh.Find<Rigidbody>("Player 1");
@@ -331,11 +332,12 @@ public class CarTests
         Host.Wait(0.1f);
         Assert.Equal(18, p1.velocity.z, 3);
 
-        Axes(0, 0.6f);
+        Axes(0, 0);
+        Axes(-1, 1, "_2");
         Host.Wait(0.1f);
-        var p2 = Fresh.Find<TrafficModePlayerControllerScript>("Player 2");
+        Rigidbody p2 = Fresh.Find<Rigidbody>("Player 2");
+        Assert.Equal((new Vector3(0, 0, 12), new Vector3(-5, 0, 20)), (p1.velocity, p2.velocity));
         p2.transform.position = p1.position + Vector3.right * 2;
-        p2._horizontalInput = -1;
         p1.gameObject.SendMessage("OnCollisionEnter", Hit(Fresh.Find<Collider>("Player 2/CarChasse")));
         Assert.True(p1.GetComponent<TrafficModePlayerControllerScript>()._lostControll);
         Host.Wait(0.1f);

@@ -233,6 +233,8 @@ public class DuelTests
         Assert.True(Quaternion.Angle(Quaternion.Euler(140, 0, 0), hands.localRotation) < 0.01f);
         Engine.Frame(Host.FrameSeconds);
         Assert.False(GameObject.Find("Weapon 1").GetComponent<WeaponKnifeModeScriptUpd>()._canKill);
+        Hit(GameObject.Find("Weapon 1"), "OnTriggerEnter", Fresh.Find<Collider>("Player 2/Trigger"));
+        Assert.Equal(PuppetMaster.State.Alive, Fresh.Find<PuppetMaster>("Player 2 Root/PuppetMaster").state);
         Host.Wait(1.5f);
         Assert.Equal(Vector3.zero, hands.localPosition);
         Assert.True(GameObject.Find("Weapon 1").GetComponent<WeaponKnifeModeScriptUpd>()._canKill);

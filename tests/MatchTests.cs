@@ -76,9 +76,10 @@ public class MatchTests
         Assert.NotNull(GameObject.Find("PauseButton"));
 
         Manager.FirstPlayerWin();
+        Host.Wait(0.25f);
         Manager.GamePause();
-        Assert.Equal(1, Time.timeScale);
-        Assert.NotNull(GameObject.Find("JoystickWalk"));
+        Assert.Equal(0.2f, Time.timeScale);
+        Assert.Null(GameObject.Find("PauseButton"));
     }
 
     [Fact]
@@ -151,8 +152,8 @@ public class MatchTests
         Manager.FirstPlayerWin();
         Host.Wait(3);
         Assert.Equal(new[] { "video" }, Advertisement.Shown);
-        PlayerPrefs.SetInt("adsCounter", 40);
         Restart();
+        PlayerPrefs.SetInt("adsCounter", 40);
         Manager.FirstPlayerWin();
         Host.Wait(3);
         Assert.Equal(new[] { "video", "rewardedVideo" }, Advertisement.Shown);

@@ -176,7 +176,7 @@ public class ModesTests
     }
 
     [Fact]
-    public void SnowballsAiWandersGathersChasesAndThrowsWithinRange()
+    public void SnowballsAiWandersGathersChasesThrowsWithinRangeAndItsDeathGivesPlayer1TheRound()
     {
         Fresh.Level("Snowballs Mode_PvE", () => SnowballsScene(true));
         NavMeshAgent agent = Fresh.Find<NavMeshAgent>("AI");
@@ -196,6 +196,12 @@ public class ModesTests
         Assert.Null(GameObject.Find("Snowball 2"));
         Host.Wait(0.3f);
         AssertThrown("AI", "Snowball 2", "Player 1 Root/PuppetMaster/Hips");
+
+        Balls["Snowball 1"].SetActive(true);
+        Engine.Frame(Host.FrameSeconds);
+        Send("Snowball 1", "OnCollisionEnter", new Collision(Fresh.Find<Collider>("Player 2 Root/PuppetMaster/Hips")));
+        Assert.Equal(PuppetMaster.State.Dead, Fresh.Find<PuppetMaster>("Player 2 Root/PuppetMaster").state);
+        Assert.Equal(("1", "0"), (Score(1), Score(2)));
     }
 
     // ---- Trap

@@ -355,7 +355,7 @@ public class SandboxTests
     }
 
     [Fact]
-    public void TwoPlayersSteerTheCarWithTheirTurnedSticksAndItsDeathEndsTheGameOnce()
+    public void TwoPlayersWalkAndSteerTheCarWithTheirOwnTurnedSticksAndItsDeathEndsTheGameOnce()
     {
         OpenLevel(() => Save("Arena", "CCar Red", (new Vector3(0, 0, -15), Vector3.zero)));
         Editor.PlayerCountChoice(false);
@@ -363,6 +363,9 @@ public class SandboxTests
         GameObject car = Placed("CCar Red").Single();
         WheelDrive drive = car.GetComponent<WheelDrive>();
         var player2 = Fresh.Find<SandboxPlayerControllerScript>("Player 2 Root/Player");
+        CnInputManager.SetAxis("Horizontal_2", 1);
+        Host.Wait(0.1f);
+        Assert.Equal((Vector3.zero, new Vector3(3, 0, 0)), (Fresh.Find<Rigidbody>("Player 1 Root/Player").velocity, player2.GetComponent<Rigidbody>().velocity));
         car.SendMessage("OnTriggerEnter", Fresh.Find<Collider>("Player 2 Root/PuppetMaster/Hips"));
         player2.DoAction();
         CnInputManager.SetAxis("Horizontal_2", 0.5f);
