@@ -12,7 +12,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
-        public UnityEvent<string> onEndEdit = new UnityEvent<string>();
     }
 
     public class Image : Graphic
