@@ -88,7 +88,7 @@ public class CarWarsModeAIControllerScript : MonoBehaviour {
         // on every physics step.
         if (Mathf.Abs(transform.eulerAngles.z > 180 ? transform.eulerAngles.z - 360 : transform.eulerAngles.z) > 85.0f)
         {
-            _rb.AddTorque(transform.TransformPoint(Vector3.right) * 100.0f);
+            _rb.AddTorque(transform.TransformDirection(Vector3.right) * 100.0f);
             _isTorqued = true;
         }
         else if (_isTorqued)
@@ -115,9 +115,9 @@ public class CarWarsModeAIControllerScript : MonoBehaviour {
         // In car space x is sideways and z is forward, so x drives steering and z drives torque,
         // with negative z reversing.
         var localDesiredVelocity = transform.InverseTransformDirection(_agent.desiredVelocity);
-        // This runs in Update but uses the fixed step. With a step of 0.02, each call moves the
-        // wheels a fifth of the way to the target angle.
-        _wheelDrive.angle = Mathf.Lerp(_wheelDrive.angle, localDesiredVelocity.x * _wheelDrive.maxAngle, Time.fixedDeltaTime * 10.0f);
+        // This runs in Update, so it eases by the frame time. At 50 frames a second, each call
+        // moves the wheels a fifth of the way to the target angle.
+        _wheelDrive.angle = Mathf.Lerp(_wheelDrive.angle, localDesiredVelocity.x * _wheelDrive.maxAngle, Time.deltaTime * 10.0f);
         // The multiplier is held between 1 and 5. Straight ahead (x = 0) gives plain z times
         // maxTorque, and sharper turns give up to five times that.
         _wheelDrive.torque = localDesiredVelocity.z * _wheelDrive.maxTorque * Mathf.Clamp(Mathf.Abs(localDesiredVelocity.x) * _wheelDrive.maxTorque, 1.0f, 5.0f);
@@ -200,6 +200,9 @@ public class CarWarsModeAIControllerScript : MonoBehaviour {
 
     public void GetRocketDamage (Vector3 rocketVelocity, Vector3 rocketPosition)
     {
+        if (_health <= 0.0f)
+            return;
+
         _rb.AddForceAtPosition(rocketVelocity.normalized * 1000.0f, rocketPosition, ForceMode.Impulse);
 				
 		// With the default 50 health, two rockets kill.
@@ -374,7 +377,7 @@ public class CarWarsModeAIControllerScript : MonoBehaviour {
         while (t > 0)
         {
             t -= Time.fixedDeltaTime;
-            _rb.AddTorque(transform.TransformPoint(Vector3.right) * 500.0f);
+            _rb.AddTorque(transform.TransformDirection(Vector3.right) * 500.0f);
             yield return null;
         }
 

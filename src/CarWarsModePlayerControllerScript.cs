@@ -89,7 +89,7 @@ public class CarWarsModePlayerControllerScript : MonoBehaviour
         {
             // Keeps pushing torque each physics step while tipped, then on recovery cuts roll spin
             // to a quarter so the car does not flip on past upright.
-            _playerRigidBody.AddTorque(transform.TransformPoint(Vector3.right) * 100);
+            _playerRigidBody.AddTorque(transform.TransformDirection(Vector3.right) * 100);
             _isTorqued = true;
         }
         else if (_isTorqued)
@@ -234,6 +234,9 @@ public class CarWarsModePlayerControllerScript : MonoBehaviour
     /// </summary>
     public void GetRocketDamage(Vector3 rocketVelocity, Vector3 rocketPosition)
     {
+        if (_health <= 0)
+            return;
+
         _playerRigidBody.AddForceAtPosition(rocketVelocity.normalized * 1000, rocketPosition, ForceMode.Impulse);
 
         _health -= 25;

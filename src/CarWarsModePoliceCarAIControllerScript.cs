@@ -76,7 +76,7 @@ public class CarWarsModePoliceCarAIControllerScript : MonoBehaviour
     {
         if (Mathf.Abs(transform.eulerAngles.z > 180 ? transform.eulerAngles.z - 360 : transform.eulerAngles.z) > 85)
         {
-            _rb.AddTorque(transform.TransformPoint(Vector3.right) * 100);
+            _rb.AddTorque(transform.TransformDirection(Vector3.right) * 100);
             _isTorqued = true;
         }
         else if (_isTorqued)
@@ -91,6 +91,7 @@ public class CarWarsModePoliceCarAIControllerScript : MonoBehaviour
         {
             transform.position = _startPosition;
             _rb.velocity = Vector3.zero;
+            _rb.angularVelocity = Vector3.zero;
             transform.rotation = Quaternion.identity;
             _wheelDrive.torque = 0;
         }
@@ -109,9 +110,9 @@ public class CarWarsModePoliceCarAIControllerScript : MonoBehaviour
         // throttle.
         Vector3 desiredValue = transform.InverseTransformDirection(_agent.desiredVelocity);
 
-        // Steering eases 10 times the physics step towards the target each frame rather than
+        // Steering eases 10 times the frame time towards the target each frame rather than
         // jumping.
-        _wheelDrive.angle = Mathf.Lerp(_wheelDrive.angle, desiredValue.x * _wheelDrive.maxAngle, Time.fixedDeltaTime * 10f);
+        _wheelDrive.angle = Mathf.Lerp(_wheelDrive.angle, desiredValue.x * _wheelDrive.maxAngle, Time.deltaTime * 10f);
         // The multiplier is |x| * maxTorque held in 1..5, so sharper turns get up to five times
         // more drive.
         _wheelDrive.torque = desiredValue.z * _wheelDrive.maxTorque * Mathf.Clamp(Mathf.Abs(desiredValue.x) * _wheelDrive.maxTorque, 1, 5);
@@ -130,6 +131,9 @@ public class CarWarsModePoliceCarAIControllerScript : MonoBehaviour
 
     public void GetRocketDamage(Vector3 rocketVelocity, Vector3 rocketPosition)
     {
+        if (_health <= 0)
+            return;
+
         _rb.AddForceAtPosition(rocketVelocity.normalized * 1000, rocketPosition, ForceMode.Impulse);
 
         _health -= 25;
@@ -231,7 +235,7 @@ public class CarWarsModePoliceCarAIControllerScript : MonoBehaviour
         while (t > 0)
         {
             t -= Time.fixedDeltaTime;
-            _rb.AddTorque(transform.TransformPoint(Vector3.right) * 500);
+            _rb.AddTorque(transform.TransformDirection(Vector3.right) * 500);
             yield return null;
         }
 

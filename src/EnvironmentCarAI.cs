@@ -35,11 +35,11 @@ public class EnvironmentCarAI : MonoBehaviour
 
     private void PhysicsProcess()
     {
-        // When tipped beyond 90 degrees, torque about world x is applied every physics step to
-        // right the car.
+        // When tipped beyond 90 degrees, torque about the car's right axis is applied every
+        // physics step to right the car.
         if (Mathf.Abs(transform.eulerAngles.z > 180 ? transform.eulerAngles.z - 360 : transform.eulerAngles.z) > 90)
         {
-            _rb.AddTorque(Vector3.right * 800);
+            _rb.AddTorque(transform.TransformDirection(Vector3.right) * 800);
         }
     }
 
@@ -54,7 +54,7 @@ public class EnvironmentCarAI : MonoBehaviour
 
         if (!_isReverse)
         {
-            _wheelDrive.angle = Mathf.Lerp(_wheelDrive.angle, desiredValue.x * _wheelDrive.maxAngle, Time.fixedDeltaTime * 10f);
+            _wheelDrive.angle = Mathf.Lerp(_wheelDrive.angle, desiredValue.x * _wheelDrive.maxAngle, Time.deltaTime * 10f);
             _wheelDrive.torque = desiredValue.z * _wheelDrive.maxTorque * Mathf.Clamp(Mathf.Abs(desiredValue.x) * _wheelDrive.maxTorque, 1, 5);
         }
 
@@ -62,7 +62,7 @@ public class EnvironmentCarAI : MonoBehaviour
         // the target's side.
         if(transform.InverseTransformPoint(_paths[_currentPath].position).z < 0)
         {
-            _wheelDrive.angle = Mathf.Lerp(_wheelDrive.angle, transform.InverseTransformPoint(_paths[_currentPath].position).x < 0 ? _wheelDrive.maxAngle : -_wheelDrive.maxAngle, Time.fixedDeltaTime * 10f);
+            _wheelDrive.angle = Mathf.Lerp(_wheelDrive.angle, transform.InverseTransformPoint(_paths[_currentPath].position).x < 0 ? _wheelDrive.maxAngle : -_wheelDrive.maxAngle, Time.deltaTime * 10f);
             _wheelDrive.torque = desiredValue.z * _wheelDrive.maxTorque * _wheelDrive.maxTorque;
             _isReverse = true;
         }
@@ -102,8 +102,9 @@ public class EnvironmentCarAI : MonoBehaviour
                 _currentPath = 1;
             }
         }
-        else
+        else if (!_isReverse || transform.InverseTransformPoint(_paths[_currentPath].position).z <= 0)
         {
+            // Released, unless a reversing car is braking for a target that is ahead again.
             _wheelDrive.handBrake = 0f;
         }
 

@@ -29,7 +29,9 @@ public class RocketScript : MonoBehaviour
         _audioSource.Play();
         
         // The car script is looked up on the parent of the struck collider, so the collider must
-        // sit on a child of the car object.
+        // sit on a child of the car object; a collider on a root object damages nothing.
+        if (_collisionEvents[0].colliderComponent.transform.parent == null)
+            return;
         if(_collisionEvents[0].colliderComponent.transform.parent.GetComponent<CarWarsModePlayerControllerScript>() != null || _collisionEvents[0].colliderComponent.transform.parent.GetComponent<CarWarsModeAIControllerScript>() != null)
         {
             if (_collisionEvents[0].colliderComponent.transform.parent.GetComponent<CarWarsModePlayerControllerScript>() != null)

@@ -153,9 +153,9 @@ public class SandboxCarControllerScript : MonoBehaviour
 	/// <param name="playerGameObject">Player game object.</param>
 	public void ExitControl(GameObject playerGameObject)
 	{
-		// Input fields keep their last values after release, so the car keeps the last steering
-		// and throttle until the stick is centered.
+		// The last stick values are cleared, so the unoccupied car brakes.
 		_isUnderControl = false;
+		_horizontalInput = _verticalInput = 0;
 
 		// Set player on left side of car
 		playerGameObject.transform.Find("Player").position = transform.position + transform.TransformVector(Vector3.left * 2);

@@ -97,7 +97,7 @@ public class TrafficModePlayerControllerScript : MonoBehaviour
         _verticalInput = CnInputManager.GetAxis("Vertical" + _secondPlayerPostfix);
         // A negative steer is shifted by 360 so LerpAngle gets a 0..360 target. For example, input
         // -0.5 with _maxAngle 30 gives 345.
-        transform.eulerAngles = new Vector3(0, Mathf.LerpAngle(transform.eulerAngles.y, _horizontalInput > 0 ? (_horizontalInput * _maxAngle) : (_horizontalInput * _maxAngle) + 360, Time.fixedDeltaTime * 10), 0);
+        transform.eulerAngles = new Vector3(0, Mathf.LerpAngle(transform.eulerAngles.y, _horizontalInput > 0 ? (_horizontalInput * _maxAngle) : (_horizontalInput * _maxAngle) + 360, Time.deltaTime * 10), 0);
     }
 
     public void Death()
@@ -177,11 +177,10 @@ public class TrafficModePlayerControllerScript : MonoBehaviour
         float time = 0.5f;
         while (time > 0)
         {
-            // This yields each frame but subtracts fixedDeltaTime, so the real length depends on
-            // frame rate.
-            time -= Time.fixedDeltaTime;
+            // This yields each frame and subtracts the frame time, so the drift lasts 0.5 s.
+            time -= Time.deltaTime;
             _playerRigidBody.velocity = new Vector3(fromRightSide ? -_maxSidewaySpeed : _maxSidewaySpeed, 0, currentSpeed);
-            transform.eulerAngles = new Vector3(0, Mathf.LerpAngle(transform.eulerAngles.y, fromRightSide ? (-_maxAngle) + 360 : _maxAngle, Time.fixedDeltaTime * 10), 0);
+            transform.eulerAngles = new Vector3(0, Mathf.LerpAngle(transform.eulerAngles.y, fromRightSide ? (-_maxAngle) + 360 : _maxAngle, Time.deltaTime * 10), 0);
             yield return null;
         }
         _lostControll = false;

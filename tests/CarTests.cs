@@ -66,6 +66,15 @@ public class CarTests
         return (drive.torque, drive.angle, drive.handBrake);
     }
 
+    /// <summary>A car tipped on its side far from the world's origin is turned about its own right axis.</summary>
+    static void AssertRighted(string name)
+    {
+        Rigidbody car = Fresh.Find<Rigidbody>(name);
+        (car.position, car.rotation, car.angularVelocity) = (new Vector3(40, 0, 40), Quaternion.Euler(0, 0, 90), Vector3.zero);
+        Engine.Frame(0.02f);
+        Assert.True(Vector3.Dot(car.transform.right, car.angularVelocity.normalized) > 0.999f, name + " spins about " + car.angularVelocity);
+    }
+
     [Fact]
     public void EachPlayersStickSetsItsWheelDriveWhichTurnsTheWheelsAndATippedCarIsPushedBack()
     {
@@ -92,10 +101,8 @@ public class CarTests
         Engine.Frame(Host.FrameSeconds);
         Assert.Equal(((0f, 0f, 3000f), (1f, 0f, 0f)), (Drive("Player 1"), Drive("Player 2")));
 
+        AssertRighted("Player 1");
         Rigidbody car = Fresh.Find<Rigidbody>("Player 1");
-        car.transform.eulerAngles = new Vector3(0, 0, 90);
-        Engine.Frame(0.02f);
-        Assert.NotEqual(Vector3.zero, car.angularVelocity);
         car.transform.rotation = Quaternion.identity;
         car.angularVelocity = new Vector3(0, 0, 8);
         Engine.Frame(0.02f);
@@ -165,12 +172,14 @@ public class CarTests
         Assert.Equal(("1", "0"), (Score(1), Score(2)));
     }
 
-    static void Rocket(string car, Vector3 at)
+    /// <summary>A rocket hit on a car's CarChasse, or on the collider of an object with no car parts.</summary>
+    static void Rocket(string target, Vector3 at)
     {
-        GameObject target = GameObject.Find(car);
+        GameObject struck = GameObject.Find(target);
+        Collider collider = struck.GetComponent<Collider>() ?? struck.transform.Find("CarChasse").GetComponent<Collider>();
         ParticleSystem rocket = Fresh.Find<ParticleSystem>("RocketTrailEffect");
-        rocket.CollisionEvents[target] = new List<ParticleCollisionEvent> { new ParticleCollisionEvent { intersection = at, velocity = new Vector3(0, 0, 30), colliderComponent = target.transform.Find("CarChasse").GetComponent<Collider>() } };
-        rocket.gameObject.SendMessage("OnParticleCollision", target);
+        rocket.CollisionEvents[struck] = new List<ParticleCollisionEvent> { new ParticleCollisionEvent { intersection = at, velocity = new Vector3(0, 0, 30), colliderComponent = collider } };
+        rocket.gameObject.SendMessage("OnParticleCollision", struck);
     }
 
     [Fact]
@@ -221,6 +230,8 @@ public class CarTests
         Rocket("AI Car", new Vector3(0, 1, 9));
         Assert.Equal(0, Fresh.Find<CarWarsModeAIControllerScript>("AI Car")._health);
         Assert.Equal(("1", "0"), (Score(1), Score(2)));
+        Rocket("Rock", new Vector3(0, 0, -5));
+        Assert.Equal(new Vector3(0, 0, -5), GameObject.Find("Explosion_FX").transform.position);
     }
 
     [Fact]
@@ -260,6 +271,8 @@ public class CarTests
         police2.position = new Vector3(3, -6, 3);
         Engine.Frame(0.02f);
         Assert.Equal((new Vector3(40, 0, 0), Vector3.zero), (police2.position, police2.GetComponent<Rigidbody>().velocity));
+        AssertRighted("AI Car");
+        AssertRighted("PoliceCar 2");
     }
 
     [Fact]
@@ -284,6 +297,11 @@ public class CarTests
         car.transform.position = new Vector3(0, 0, 60);
         Engine.Frame(Host.FrameSeconds);
         Assert.True(Drive("Taxi").torque < 0, "the point behind is reached in reverse");
+        car.transform.position = new Vector3(20, 0, 40);
+        car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, -8);
+        Engine.Frame(Host.FrameSeconds);
+        Assert.Equal((0f, 3000f), (Drive("Taxi").torque, Drive("Taxi").brake));
+        car.GetComponent<Rigidbody>().velocity = Vector3.zero;
         car.transform.position = new Vector3(19, 0, 50);
         Engine.Frame(Host.FrameSeconds);
         car.transform.position = new Vector3(1, 0, 31);

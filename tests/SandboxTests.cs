@@ -340,10 +340,15 @@ public class SandboxTests
         car.SendMessage("OnCollisionEnter", new Collision(Fresh.Find<Collider>("Rock"), new ContactPoint { point = Vector3.one }));
         Assert.True(Fresh.Find<ParticleSystem>("CCar Red/SparkleFX").isPlaying);
 
+        CnInputManager.SetAxis("Vertical", 1);
+        Engine.Frame(Host.FrameSeconds);
         script.DoAction();
         Assert.True(player.activeSelf);
         Assert.Equal(car.transform.position + car.transform.TransformVector(Vector3.left * 2), player.transform.position);
         Assert.Equal((player.transform, new Vector3(0, 16, -9)), (virtualCamera.m_Follow, virtualCamera.GetComponent<CinemachineTransposer>().m_FollowOffset));
+        CnInputManager.Reset();
+        Engine.Frame(Host.FrameSeconds);
+        Assert.Equal((0f, 0f, 3000f), (drive.torque, drive.angle, drive.handBrake));
 
         Obj("Water", null, default, typeof(BoxCollider)).tag = "DeathTrigger";
         player.SendMessage("OnTriggerEnter", Fresh.Find<Collider>("Water"));
