@@ -168,9 +168,9 @@ public class EditorManagerScript : MonoBehaviour
                     PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " PosY " + i.ToString(), (int)_currentHoldingObject.position.y);
                     PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " PosZ " + i.ToString(), (int)_currentHoldingObject.position.z);
 
-                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotX " + i.ToString(), (int)_currentHoldingObject.eulerAngles.x);
-                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotY " + i.ToString(), (int)_currentHoldingObject.eulerAngles.y);
-                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotZ " + i.ToString(), (int)_currentHoldingObject.eulerAngles.z);
+                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotX " + i.ToString(), Mathf.RoundToInt(_currentHoldingObject.eulerAngles.x));
+                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotY " + i.ToString(), Mathf.RoundToInt(_currentHoldingObject.eulerAngles.y));
+                    PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotZ " + i.ToString(), Mathf.RoundToInt(_currentHoldingObject.eulerAngles.z));
                 }
             }
         }
@@ -183,9 +183,9 @@ public class EditorManagerScript : MonoBehaviour
             PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " PosY " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count").ToString(), (int)_currentHoldingObject.position.y);
             PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " PosZ " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count").ToString(), (int)_currentHoldingObject.position.z);
 
-            PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotX " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count").ToString(), (int)_currentHoldingObject.eulerAngles.x);
-            PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotY " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count").ToString(), (int)_currentHoldingObject.eulerAngles.y);
-            PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotZ " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count").ToString(), (int)_currentHoldingObject.eulerAngles.z);
+            PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotX " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count").ToString(), Mathf.RoundToInt(_currentHoldingObject.eulerAngles.x));
+            PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotY " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count").ToString(), Mathf.RoundToInt(_currentHoldingObject.eulerAngles.y));
+            PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " RotZ " + PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count").ToString(), Mathf.RoundToInt(_currentHoldingObject.eulerAngles.z));
             // The count has to be raised after the six writes above. Every one of those keys reads
             // Count to build its index, so raising it earlier would shift them to the next slot.
             PlayerPrefs.SetInt(_levelName + " " + _currentHoldingObject.name + " Count", PlayerPrefs.GetInt(_levelName + " " + _currentHoldingObject.name + " Count") + 1);
@@ -228,13 +228,13 @@ public class EditorManagerScript : MonoBehaviour
                             PlayerPrefs.SetInt(_levelName + " " + currentObject.name + " RotY " + j.ToString(), PlayerPrefs.GetInt(_levelName + " " + currentObject.name + " RotY " + (j + 1).ToString()));
                             PlayerPrefs.SetInt(_levelName + " " + currentObject.name + " RotZ " + j.ToString(), PlayerPrefs.GetInt(_levelName + " " + currentObject.name + " RotZ " + (j + 1).ToString()));
                         }
+                        // Count drops by one only for an entry that matched, so deleting a prop
+                        // that has no stored entry leaves the list as it is.
+                        PlayerPrefs.SetInt(_levelName + " " + currentObject.name + " Count", PlayerPrefs.GetInt(_levelName + " " + currentObject.name + " Count") - 1);
                     }
                 }
             }
         }
-        // Count drops by one even when no entry matched, so a prop whose stored position differs
-        // from its scene position still shrinks the list.
-        PlayerPrefs.SetInt(_levelName + " " + currentObject.name + " Count", PlayerPrefs.GetInt(_levelName + " " + currentObject.name + " Count") - 1);
     }
 
     public void GamePause()
@@ -503,8 +503,11 @@ public class EditorManagerScript : MonoBehaviour
             GameObject.Find("ActionButton").SetActive(false);
             GameObject.Find("ActionButton 2").SetActive(false);
 
-            // In an AI scene _joystick2 is null, which makes this line throw.
-            _joystick2.SetActive(false);
+            // An AI scene has no second joystick.
+            if (!_playWithAi)
+            {
+                _joystick2.SetActive(false);
+            }
             _joystick1.GetComponent<RectTransform>().anchorMin = new Vector2(0, 0);
             _joystick1.GetComponent<RectTransform>().anchorMax = new Vector2(0, 0);
             _joystick1.GetComponent<RectTransform>().anchoredPosition = new Vector3(6, 0, 0);
@@ -527,7 +530,10 @@ public class EditorManagerScript : MonoBehaviour
             GameObject.Find("ActionButton").SetActive(false);
             GameObject.Find("ActionButton 2").SetActive(false);
 
-            _joystick2.SetActive(true);
+            if (!_playWithAi)
+            {
+                _joystick2.SetActive(true);
+            }
             _joystick1.GetComponent<RectTransform>().anchorMin = new Vector2(0, 1);
             _joystick1.GetComponent<RectTransform>().anchorMax = new Vector2(0, 1);
             _joystick1.GetComponent<RectTransform>().anchoredPosition = new Vector3(6, -170, 0);

@@ -152,7 +152,7 @@ public class MenuEditorManager : MonoBehaviour
 
     public void EnablePlaceHolder(Text text)
     {
-        text.color = new Color(170, 170, 170, 000);
+        text.color = new Color(170 / 255f, 170 / 255f, 170 / 255f, 1);
         text.enabled = true;
     }
 

@@ -517,6 +517,8 @@ public class MenuManager : MonoBehaviour
                 }
                 else if (hit.collider.name == "Start Game Button")
                 {
+                    // No click is answered once the start sequence runs.
+                    _menuName = "transition";
                     StartCoroutine(WaitForGameStart());
                 }
             }

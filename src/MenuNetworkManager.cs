@@ -80,7 +80,7 @@ public class MenuNetworkManager : NetworkLobbyManager {
         _currentBtn = btn;
 
 
-        if (int.Parse(btn.transform.Find("DollarImage/BetCount").GetComponent<Text>().text) < PlayerPrefs.GetInt("money")) {
+        if (int.Parse(btn.transform.Find("DollarImage/BetCount").GetComponent<Text>().text) <= PlayerPrefs.GetInt("money")) {
             _roomsBG.transform.Find("PlayButton").GetComponent<Button>().interactable = true;
         } else {
             _roomsBG.transform.Find("PlayButton").GetComponent<Button>().interactable = false;
@@ -98,11 +98,11 @@ public class MenuNetworkManager : NetworkLobbyManager {
 
 
     public void EnablePlaceHolder(Text text) {
-        text.color = new Color(170, 170, 170, 0);
+        text.color = new Color(170 / 255f, 170 / 255f, 170 / 255f, 1);
         text.enabled = true;
     }
     public void CheckCash(InputField cashText) {
-        if (int.Parse(cashText.text) > PlayerPrefs.GetInt("money")) {
+        if (int.TryParse(cashText.text, out int bet) && bet > PlayerPrefs.GetInt("money")) {
             _roomBet.transform.parent.GetComponent<InputField>().text = PlayerPrefs.GetInt("money").ToString();
         }
     }

@@ -64,7 +64,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void ChooseARoomEnablesPlayOnlyForABetBelowTheCoinsAndATypedBetIsCappedAtTheCoins()
+    public void ChooseARoomEnablesPlayOnlyForABetTheCoinsCoverAndATypedBetIsCappedAtTheCoins()
     {
         Fresh.Run();
         GoOnline();

@@ -66,7 +66,8 @@ public class SandboxTests
         return new[] { Prefab("Crate", 10), ramp, fence, car };
     }
 
-    static void SandboxScene()
+    /// <summary>The scene; an AI scene has no second joystick.</summary>
+    static void SandboxScene(bool withAi)
     {
         var editor = Obj("GameManager", null, default, typeof(AudioSource)).AddComponent<EditorManagerScript>();
         GameObject camera = Obj("EditorCamera", null, new Vector3(0, 30, -40), typeof(Camera));
@@ -80,7 +81,7 @@ public class SandboxTests
         Transform game = Ui("GameCanvas", null).transform;
         Ui("PauseBG", game).GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 380);
         Ui("JoystickWalk", game);
-        Ui("JoystickWalk 2", game);
+        if (!withAi) Ui("JoystickWalk 2", game);
         Transform edit = Ui("EditorCanvas", null).transform;
         Ui("Pawn", Button("1PlayerButton", edit).transform, typeof(Image));
         Ui("Pawn1", Button("2PlayerButton", edit).transform, typeof(Image));
@@ -109,9 +110,9 @@ public class SandboxTests
 
     static Vector3 Saved(string prefab, int i) => new Vector3(PlayerPrefs.GetInt("Arena " + prefab + " PosX " + i), PlayerPrefs.GetInt("Arena " + prefab + " PosY " + i), PlayerPrefs.GetInt("Arena " + prefab + " PosZ " + i));
 
-    static void OpenLevel(Action save = null)
+    static void OpenLevel(Action save = null, bool withAi = false)
     {
-        Register("Sandbox", SandboxScene);
+        Register("Sandbox", () => SandboxScene(withAi));
         Fresh.Run("Sandbox", false, () => { EditorManagerScript._levelName = "Arena"; save?.Invoke(); });
     }
 
@@ -233,6 +234,10 @@ public class SandboxTests
         Engine.Frame(Host.FrameSeconds);
         Assert.Equal(2, Placed("Crate").Length);
         Assert.Equal((2, new Vector3(4, 0, -12), new Vector3(8, 0, -25)), (PlayerPrefs.GetInt("Arena Crate Count"), Saved("Crate", 0), Saved("Crate", 1)));
+        Obj("Crate", null, new Vector3(-8, 0, -12), typeof(BoxCollider)).layer = 10;
+        Tap(new Vector3(-8, 0, -12), TouchPhase.Began);
+        Engine.Frame(Host.FrameSeconds);
+        Assert.Equal((2, 2), (Placed("Crate").Length, PlayerPrefs.GetInt("Arena Crate Count")));
         Tap(new Vector3(-2, 0, -22), TouchPhase.Began);
         Assert.Single(Placed("Fence"));
         Assert.Equal(1, PlayerPrefs.GetInt("Arena Fence Count"));
@@ -299,6 +304,15 @@ public class SandboxTests
         Editor.ReturnToMenu();
         Engine.Frame(Host.FrameSeconds);
         Assert.Equal(("Menu", 1f), (SceneManager.GetActiveScene().name, Time.timeScale));
+
+        // An AI scene has no second joystick, whichever player count is chosen.
+        OpenLevel(withAi: true);
+        Editor.PlayLevel();
+        Assert.Equal((true, new Vector2(6, -170)), (Shown("GameCanvas"), Fresh.Find<RectTransform>("JoystickWalk").anchoredPosition));
+        OpenLevel(withAi: true);
+        Editor.PlayerCountChoice(true);
+        Editor.PlayLevel();
+        Assert.Equal(new Vector2(6, 0), Fresh.Find<RectTransform>("JoystickWalk").anchoredPosition);
     }
 
     [Fact]
