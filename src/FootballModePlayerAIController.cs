@@ -111,6 +111,7 @@ public class FootballModePlayerAIController : MonoBehaviour
         {
             _horizontalWalk = 0;
             _verticalWalk = 0;
+            _animator.SetFloat("speed", 0);
             return;
         }
 

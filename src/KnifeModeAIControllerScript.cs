@@ -240,6 +240,10 @@ public class KnifeModeAIControllerScript : MonoBehaviour {
 	}
 
 	IEnumerator WaitForSwordDown() {
+		// A hit exchange already holds the fighter still, and releases it itself when it ends.
+		if (_isStopped) {
+			yield break;
+		}
 		_isStopped = true;
 		yield return new WaitForSeconds (0.6f);
 		_isStopped = false;

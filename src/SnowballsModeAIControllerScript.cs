@@ -183,8 +183,8 @@ public class SnowballsModeAIControllerScript : MonoBehaviour {
 		}
 		
 		_isFirstTime = false;
-		// Heading is measured against the main camera's rotation, not world axes.
-		Vector3 worldDirection = Camera.main.transform.rotation * new Vector3 (_horizontalWalk, 0, _verticalWalk);
+		// The walk values are the agent's world-space velocity, so they give the heading as they are.
+		Vector3 worldDirection = new Vector3 (_horizontalWalk, 0, _verticalWalk);
 		float currentRotation = Mathf.Atan2 (transform.forward.x, transform.forward.z) * Mathf.Rad2Deg;
 		float targetRotation = Mathf.Atan2(worldDirection.x, worldDirection.z) * Mathf.Rad2Deg;
 		var smooth = Mathf.SmoothDampAngle (currentRotation, targetRotation, ref angleVel, 0.1f);

@@ -86,8 +86,9 @@ public class TeleportModeAIControllerScript : MonoBehaviour
 
                 StartCoroutine(WaitForKickEnd());
             }
-            else
+            else if (!_isKicked)
             {
+                // Any other hit drops the pose; a running kick keeps it until WaitForKickEnd.
                 _animator.SetBool(_animAttackPoseName, false);
                 _animator.SetBool("sitPose", true);
                 _puppetMaster.muscleSpring = 50f;

@@ -59,9 +59,8 @@ public class TornadoModeAIControllerScript : MonoBehaviour
 
     void PhysicsProcess()
     {
-        // The agent's velocity is taken as a direction and multiplied by _walkSpeed, so a
-        // full-speed agent gives _walkSpeed squared. Example: speed 3 gives 9 on that axis.
-        _AI_Rigidbody.velocity = new Vector3(_horizontalWalk * _walkSpeed, _AI_Rigidbody.velocity.y, _verticalWalk * _walkSpeed);
+        // The agent's velocity already runs at _walkSpeed, so it is copied as it is.
+        _AI_Rigidbody.velocity = new Vector3(_horizontalWalk, _AI_Rigidbody.velocity.y, _verticalWalk);
         // A constant yaw spin makes the tornado motion; _rotateSpeed is in radians per second.
         _AI_Rigidbody.angularVelocity = new Vector3(0f, _rotateSpeed, 0f);
     }

@@ -58,7 +58,7 @@ public class TornadoModeAIDrunkControllerScript : MonoBehaviour
     {        
         // The agent only plans the path; its velocity is copied onto the rigidbody here, and
         // vertical velocity is kept so gravity still applies.
-        _AI_Rigidbody.velocity = new Vector3(_horizontalWalk * _walkSpeed, _AI_Rigidbody.velocity.y, _verticalWalk * _walkSpeed);
+        _AI_Rigidbody.velocity = new Vector3(_horizontalWalk, _AI_Rigidbody.velocity.y, _verticalWalk);
         // Angular velocity is overwritten every physics step, so the body spins at a constant
         // _rotateSpeed and collisions cannot change it.
         _AI_Rigidbody.angularVelocity = new Vector3(0, _rotateSpeed, 0);

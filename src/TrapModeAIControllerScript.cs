@@ -328,8 +328,11 @@ public class TrapModeAIControllerScript : MonoBehaviour
     }
     IEnumerator WaitForWeaponDissapear()
     {
-        // The club is hidden 2 s after being dropped.
+        // The club is hidden 2 s after being dropped, unless a new one was picked up meanwhile.
         yield return new WaitForSeconds(2f); //Ждем 2 секунды и убираем палку с экрана
-        _weapon.SetActive(false);
+        if (!_isHaveClub)
+        {
+            _weapon.SetActive(false);
+        }
     }
 }

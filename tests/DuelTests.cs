@@ -127,7 +127,7 @@ public class DuelTests
         Host.Wait(0.1f);
         NavMeshAgent agent = Fresh.Find<NavMeshAgent>("AI");
         Assert.Equal(GameObject.Find("Player 1").transform.position, agent.destination);
-        Assert.Equal(new Vector3(-4, 0, 0), Fresh.Find<Rigidbody>("AI").velocity);
+        Assert.Equal(new Vector3(-2, 0, 0), Fresh.Find<Rigidbody>("AI").velocity);
 
         Hit(GameObject.Find("AI Weapon"), "OnCollisionEnter", Fresh.Find<Collider>("Player 1 Root/PuppetMaster/Spine"));
         AssertDead("Player 1");
@@ -280,7 +280,12 @@ public class DuelTests
         Host.Wait(0.1f);
         Assert.Equal(new Vector3(-1, 0, -1).normalized * 2, Fresh.Find<Rigidbody>("AI").velocity);
         Hit(GameObject.Find("AI"), "OnTriggerEnter", Fresh.Find<Collider>("Player 1"));
-        Host.Wait(0.7f);
+        Host.Wait(0.15f);
+        for (int frame = 0; frame < 22; frame++)
+        {
+            Engine.Frame(Host.FrameSeconds);
+            Assert.True(Fresh.Find<Rigidbody>("AI").velocity.magnitude < 1, "the hit exchange holds the AI: " + Fresh.Find<Rigidbody>("AI").velocity);
+        }
         Assert.NotEqual(Vector3.zero, GameObject.Find("AI/CenterEyeAnchor/Hands").transform.localPosition);
 
         Hit(GameObject.Find("Weapon 1"), "OnTriggerEnter", Fresh.Find<Collider>("AI/Trigger"));

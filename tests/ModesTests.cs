@@ -183,7 +183,11 @@ public class ModesTests
         Vector3 wander = agent.destination;
         Assert.True(wander.x >= -5 && wander.x <= 5 && wander.z >= 5 && wander.z <= 10 && wander.y == 0);
 
+        Transform camera = GameObject.Find("Main Camera").transform;
+        camera.eulerAngles = new Vector3(0, 90, 0);
         Host.Wait(0.2f);
+        Assert.True(Vector3.Dot(GameObject.Find("AI").transform.forward, agent.velocity.normalized) > 0.9f, "the AI faces the way its agent walks, whatever the camera's turn");
+        camera.eulerAngles = Vector3.zero;
         GameObject.Find("AI").transform.position = wander;
         Host.Wait(0.2f + 0.6f);
         Assert.True(Fresh.Find<MeshRenderer>("AI/Snowball Decorate").enabled);
@@ -376,6 +380,8 @@ public class ModesTests
         var ai = Fresh.Find<TeleportModeAIControllerScript>("AI");
         Assert.True(ai._isKicking);
         Assert.Contains(Clips[0], Fresh.Find<AudioSource>("AI").OneShots);
+        Engine.Frame(Host.FrameSeconds);
+        Assert.Equal(1000f, Fresh.Find<PuppetMaster>("Player 2 Root/PuppetMaster").muscleSpring);
 
         Rigidbody hips = Fresh.Find<Rigidbody>("Player 2 Root/PuppetMaster/Hips");
         hips.position = new Vector3(13, 1, 0);
@@ -493,8 +499,10 @@ public class ModesTests
         ai._isHoldingBall = true;
         Host.Wait(0.1f);
         Assert.Equal(new Vector3(-21, 0, 3), agent.destination);
+        Assert.True(Fresh.Find<Animator>("AI").GetFloat("speed") > 0);
         body.transform.position = new Vector3(-21, 0, 3.5f);
         Engine.Frame(Host.FrameSeconds);
+        Assert.Equal(0f, Fresh.Find<Animator>("AI").GetFloat("speed"));
         Engine.Frame(Host.FrameSeconds);
         Assert.Equal(0, body.transform.eulerAngles.x);
         Vector3 toGate = new Vector3(-25, 0, 3) - body.transform.position;

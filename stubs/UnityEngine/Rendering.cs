@@ -132,6 +132,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => _parameters[name] = value;
         public void SetTrigger(string name) => Triggers.Add(name);
         public bool GetBool(string name) => _parameters.TryGetValue(name, out object v) && (bool)v;
+        public float GetFloat(string name) => _parameters.TryGetValue(name, out object v) ? (float)v : 0;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { _name = CurrentState };
     }
 
