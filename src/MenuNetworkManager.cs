@@ -49,8 +49,8 @@ public class MenuNetworkManager : NetworkLobbyManager {
     public virtual void OnJoinedLobby() {
 
 
-        if (MenuNetworkManager._leaveLobby) {
-            MenuNetworkManager._leaveLobby = false;
+        if (_leaveLobby) {
+            _leaveLobby = false;
             return;
         }
 
@@ -136,7 +136,7 @@ public class MenuNetworkManager : NetworkLobbyManager {
 
 
     public void LeaveRoom() {
-        MenuNetworkManager._leaveLobby = true;
+        _leaveLobby = true;
     }
 
 
@@ -155,7 +155,7 @@ public class MenuNetworkManager : NetworkLobbyManager {
         StartCoroutine(ShowCharacterForSelectionNetwork());
     }
     public void LeaveCharacterSelection() {
-        MenuNetworkManager._leaveLobby = true;
+        _leaveLobby = true;
 
 
         _leaveBG.SetActive(true);
@@ -180,9 +180,9 @@ public class MenuNetworkManager : NetworkLobbyManager {
 
 
 
-    public System.Collections.IEnumerator ShowCharacterForSelectionNetwork() {
+    public IEnumerator ShowCharacterForSelectionNetwork() {
         _menuManager._moneyText.GetComponent<Text>().DOFade(0, 0.5f);
-        (_menuManager._moneyText.transform.parent.GetComponent<Image>()).DOFade(0, 0.5f);
+        _menuManager._moneyText.transform.parent.GetComponent<Image>().DOFade(0, 0.5f);
         _menuManager._moneyText.transform.parent.transform.Find("DollarSymbol").GetComponent<Image>().DOFade(0, 0.5f);
         yield return new WaitForSeconds(1f);
         transform.Find("Portal").GetComponent<ParticleSystem>().Play();
@@ -200,7 +200,7 @@ public class MenuNetworkManager : NetworkLobbyManager {
     }
 
 
-    public System.Collections.IEnumerator WaitForGameStartNetwork() {
+    public IEnumerator WaitForGameStartNetwork() {
         if (GameObject.Find("AdsBanner") != null) {
             GameObject.Find("AdsBanner").SetActive(false);
         }
@@ -219,23 +219,16 @@ public class MenuNetworkManager : NetworkLobbyManager {
 
 
 
+        Analytics.CustomEvent("Game Start", new Dictionary<string, object>
         {
-            string AnalyticsName = "Game Start";
-
-            Dictionary<string, object> AnalyticsParameter = new Dictionary<string, object>
-            {
-                { "Chosen level", _menuManager._playModeName.text },
-                { "PvP or PvE", _menuManager._gameMode },
-                { "Rounds", _menuManager._roundCountText.text },
-                { "Quality Level", QualitySettings.GetQualityLevel().ToString() }
-            };
+            { "Chosen level", _menuManager._playModeName.text },
+            { "PvP or PvE", _menuManager._gameMode },
+            { "Rounds", _menuManager._roundCountText.text },
+            { "Quality Level", QualitySettings.GetQualityLevel().ToString() }
+        });
 
 
-            Analytics.CustomEvent(AnalyticsName, AnalyticsParameter);
-
-
-            MenuNetworkManager._leaveLobby = true;
-            SceneManager.LoadScene(_menuManager._playModeName.text + "_" + _menuManager._gameMode);
-        }
+        _leaveLobby = true;
+        SceneManager.LoadScene(_menuManager._playModeName.text + "_" + _menuManager._gameMode);
     }
 }
