@@ -14,7 +14,7 @@ public class DuelTests
     static readonly AudioClip[] FighterClips = { new AudioClip("Hit"), new AudioClip("Clash"), new AudioClip("Weapon Clash") };
     static string Score(int player) => Fresh.Find<Text>("ScoreBG/Player " + player + " Text").text;
 
-    static void Hit(GameObject target, string message, Collider other) => target.SendMessage(message, message.StartsWith("OnTrigger") ? (object)other : new Collision(other));
+    static void Hit(GameObject target, string message, Collider other) => target.SendMessage(message, message.StartsWith("OnTrigger") ? other : new Collision(other));
 
     static Collider Solid(string name, Transform parent, Vector3 position, string tag = "Untagged", int layer = 0)
     {
